@@ -43,7 +43,11 @@ namespace ConsoleApp.Tests
         [Fact]
         public void VersionOneTakesAThirdPressBeforeTheMerge()
         {
-            Assert.EndsWith("""
+            Assert.Equal("""
+                {"command":"ConnectUsb","success":true}
+                {"command":"GetVersion","success":true,"verIndex":1,"strVersion":"FPR 2.0"}
+                {"detecting":true,"no":1}
+                {"command":"GetTemplet1","success":true}
                 {"detecting":true,"no":2}
                 {"command":"GetTemplet2","success":true}
                 {"detecting":true,"no":3}
@@ -55,7 +59,12 @@ namespace ConsoleApp.Tests
         [Fact]
         public void DifferentFingersDoNotMerge()
         {
-            Assert.EndsWith("""
+            Assert.Equal("""
+                {"command":"ConnectUsb","success":true}
+                {"command":"GetVersion","success":true,"verIndex":0,"strVersion":"FPR 1.0"}
+                {"detecting":true,"no":1}
+                {"command":"GetTemplet1","success":true}
+                {"detecting":true,"no":2}
                 {"command":"GetTemplet2","success":true}
                 {"command":"GetMergeCharWithCloud","success":false}
                 """, Enrol("0 FPR 1.0\na1\nb2\n"));
