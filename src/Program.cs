@@ -45,9 +45,9 @@ namespace ConsoleApp
             }
             else
             {
-                // A GetVersion failure also returns without calling CloseDevice, so the LED and
-                // USB connection are left as they are.
+                // A GetVersion failure closes the opened USB connection before it returns.
                 CreateReturnMessage("GetVersion", rc);
+                CloseDevice(axFpreader1);
                 return;
             }
 
