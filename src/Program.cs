@@ -54,7 +54,7 @@ namespace ConsoleApp
             /* OnOffLED */
             axFpreader1.OnoffLED(1);
 
-            CreateDetctingMessage(1);
+            CreateDetectingMessage(1);
             /* Detect Device */
             DetectDevice(axFpreader1);
             /* GetTemplet 1回目*/
@@ -65,7 +65,7 @@ namespace ConsoleApp
             while (rc == false)
             {
                 /* Detect Device */
-                CreateDetctingMessage(1);
+                CreateDetectingMessage(1);
                 DetectDevice(axFpreader1);
                 /* GetTemplet 1回目*/
                 rc = axFpreader1.GetTemplet(0);
@@ -73,14 +73,14 @@ namespace ConsoleApp
             }
 
             /* Detect Device */
-            CreateDetctingMessage(2);
+            CreateDetectingMessage(2);
             DetectDevice(axFpreader1);
             /* GetTemplet 2回目 */
             rc = axFpreader1.GetTemplet(1);
             CreateReturnMessage("GetTemplet2", rc);
             while (rc == false)
             {
-                CreateDetctingMessage(2);
+                CreateDetectingMessage(2);
                 /* Detect Device */
                 DetectDevice(axFpreader1);
                 /* GetTemplet 2回目 */
@@ -91,7 +91,7 @@ namespace ConsoleApp
             /* Detect Device 3度押し */
             if (verIndex == 1)
             {
-                CreateDetctingMessage(3);
+                CreateDetectingMessage(3);
                 DetectDevice(axFpreader1);
 
                 /* GetTemplet 3回目 */
@@ -99,7 +99,7 @@ namespace ConsoleApp
                 CreateReturnMessage("GetTemplet3", rc);
                 while (rc == false)
                 {
-                    CreateDetctingMessage(3);
+                    CreateDetectingMessage(3);
                     /* Detect Device */
                     DetectDevice(axFpreader1);
                     /* GetTemplet 3回目 */
@@ -145,7 +145,7 @@ namespace ConsoleApp
         /// The JSON "no" field is the press number, 1 to 3, announced before each wait for a
         /// finger.
         /// </summary>
-        private static void CreateDetctingMessage(int no)
+        private static void CreateDetectingMessage(int no)
         {
             dynamic returnMessage = new JObject();
             returnMessage.detecting = true;
