@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
-using System.ComponentModel;
 
 namespace ConsoleApp
 {
@@ -18,7 +17,7 @@ namespace ConsoleApp
             // The control is created with no form hosting it; CreateControl forces its handle to
             // exist first.
             axFpreader1.CreateControl();
-            ((System.ComponentModel.ISupportInitialize)(axFpreader1)).BeginInit();
+            axFpreader1.BeginInit();
             bool rc = false;
             int verIndex = 0;
             string strVersion = "";
