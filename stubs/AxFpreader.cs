@@ -4,14 +4,13 @@
 // (an empty line is a press that did not read, any other text that scan's template).
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 
 namespace AxFPREADERLib
 {
-    public class AxFpreader : ISupportInitialize
+    public class AxFpreader
     {
         private string[] lines = new string[0];
         private int next = 1;
@@ -19,7 +18,6 @@ namespace AxFPREADERLib
 
         public void CreateControl() { }
         public void BeginInit() { }
-        public void EndInit() { }
 
         public bool ConnectUsb()
         {
