@@ -176,9 +176,9 @@ namespace ConsoleApp
         static void CloseDevice(AxFPREADERLib.AxFpreader axFpreader1)
         {
             /* OnOffLED Off*/
-            bool rc = axFpreader1.OnoffLED(0);
+            axFpreader1.OnoffLED(0);
             /* Disconnect */
-            rc = axFpreader1.DisConnectUsb();
+            axFpreader1.DisConnectUsb();
         }
     }
 }
